@@ -28,7 +28,7 @@ namespace GalsaVex
             new System.Threading.Thread(() =>
             {
                 var data = HttpController.SendPostRequest(webhookUrl, new { content = msg, username = "Monitoring", avatar_url = "" }, null, 5000);
-                if (data.Result != FQResultType.COMPLETED) LogHelper.Error("Send discord: " + data.Data.ToString());
+                if (data.Result != RESULT_ENUM.RS_OK) LogHelper.Error("Send discord: " + data.Data.ToString());
             })
             { IsBackground = true }.Start();
 

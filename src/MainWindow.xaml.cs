@@ -683,7 +683,7 @@ namespace GalsaVex
                 // treats as "keep old view".
                 FQResult result = HttpController.SendGetRequest("/app/all", null, null, 5000);
 
-                if (result.Result == FQResultType.OK)
+                if (result.Result == RESULT_ENUM.RS_OK)
                 {
                     return JsonConvert.DeserializeObject<List<AppModel>>(result.Data.ToString());
                 }
@@ -698,7 +698,7 @@ namespace GalsaVex
             {
                 FQResult result = HttpController.SendGetRequest("/group/all", null, null, 5000);
 
-                if (result.Result == FQResultType.OK)
+                if (result.Result == RESULT_ENUM.RS_OK)
                 {
                     // The group with id "6" is always hidden.
                     return JsonConvert.DeserializeObject<List<GroupModel>>(result.Data.ToString()).Where(x => x.id != "6").ToList();

@@ -36,7 +36,7 @@ namespace GalsaVex
                 var data = new { client_id = appModel.client_id, unnotify = appModel.IsNotify ? "1" : "0" };
                 var reslut = HttpController.SendPostRequest("/app/update?skey=YOUR_SKEY", data, null, 5000);
 
-                if (reslut.Result == FQResultType.COMPLETED)
+                if (reslut.Result == RESULT_ENUM.RS_OK)
                 {
                     appModel.unnotify = appModel.IsNotify ? "1" : "0";
                 }
