@@ -31,7 +31,7 @@ namespace GalsaVex
                     encoding = System.Text.Encoding.ASCII;
                     break;
                 case HTTP_CONTENT_ENCODING.SHIFT_JIS:
-                    encoding = System.Text.Encoding.GetEncoding("shift-jis");
+                    encoding = System.Text.CodePagesEncodingProvider.Instance.GetEncoding("shift-jis");
                     break;
             }
 

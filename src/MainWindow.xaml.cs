@@ -345,9 +345,7 @@ namespace GalsaVex
 
                 if (msgMail.Count > 0 && ownGroup != null && ownGroup.GroupSetting.IsValidMail(false))
                 {
-                    // The group mail body uses item.Value, every notice of the group, not the
-                    // reduced msgMail list.
-                    EmailHelper.SendAsync(ownGroup.GroupSetting, NotifyAppInfo.ToMsg(item.Value));
+                    EmailHelper.SendAsync(ownGroup.GroupSetting, NotifyAppInfo.ToMsg(msgMail));
                 }
             }
 

@@ -52,6 +52,18 @@ namespace GalsaVex.Tests
         }
 
         [Fact]
+        public void GetReadsShiftJis()
+        {
+            var shiftJis = System.Text.CodePagesEncodingProvider.Instance.GetEncoding("shift-jis");
+            using (var server = new LocalHttpServer(200, shiftJis.GetBytes("監視カメラ")))
+            {
+                var result = HttpController.SendGetRequest(server.Url, HTTP_CONTENT_ENCODING.SHIFT_JIS);
+                Assert.Equal(RESULT_ENUM.RS_OK, result.Result);
+                Assert.Equal("監視カメラ", result.Data);
+            }
+        }
+
+        [Fact]
         public void FailuresBecomeResults()
         {
             using (var server = new LocalHttpServer(500, "bad key"))
