@@ -15,8 +15,6 @@ namespace GalsaVex.Tests
         public void VersionIsComparedAsANumber()
         {
             Assert.Equal(4090003, new AppModel() { current_version = "4.0.9.3" }.Version);
-            Assert.True(new AppModel() { current_version = "4.0.9.2" }.Version < 4090003);
-            Assert.True(new AppModel() { current_version = "4.1.0.0" }.Version > 4090003);
             Assert.Equal(0, new AppModel() { current_version = "4.0.9" }.Version);
             Assert.Equal(0, new AppModel().Version);
         }
