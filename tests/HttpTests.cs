@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace GalsaVex.Tests
@@ -8,7 +9,7 @@ namespace GalsaVex.Tests
     public class HttpTests
     {
         [Fact]
-        public void GetAddsTheQueryAndReturnsTheBody()
+        public async Task GetAddsTheQueryAndReturnsTheBody()
         {
             using (var server = new LocalHttpServer(200, "[]"))
             {
@@ -18,7 +19,7 @@ namespace GalsaVex.Tests
                 Assert.Equal("GET", server.Method);
                 Assert.Equal("/app/all?a=1&b=2", server.RawUrl);
 
-                result = HttpController.SendGetRequest(server.Url + "app/all?x=0", new Dictionary<string, string> { { "a", "1" } });
+                result = await HttpController.SendGetRequestAsync(server.Url + "app/all?x=0", new Dictionary<string, string> { { "a", "1" } });
                 Assert.Equal(RESULT_ENUM.RS_OK, result.Result);
                 Assert.Equal("/app/all?x=0&a=1", server.RawUrl);
             }
@@ -35,6 +36,18 @@ namespace GalsaVex.Tests
                 Assert.Equal("/app/update?skey=k", server.RawUrl);
                 Assert.Equal("application/json", server.ContentType);
                 Assert.Equal("{\"client_id\":\"c1\",\"unnotify\":\"1\"}", server.Body);
+            }
+        }
+
+        [Fact]
+        public void PostSendsAFormBody()
+        {
+            using (var server = new LocalHttpServer(200, "ok"))
+            {
+                var result = HttpController.SendPostRequestWithContentType(server.Url, HTTP_CONTENT_TYPE.FORM_URLENCODED, HTTP_CONTENT_ENCODING.ASCII, new { a = "1", b = 2 });
+                Assert.Equal(RESULT_ENUM.RS_OK, result.Result);
+                Assert.Equal("application/x-www-form-urlencoded", server.ContentType);
+                Assert.Equal("a=1&b=2", server.Body);
             }
         }
 
