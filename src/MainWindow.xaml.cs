@@ -214,7 +214,6 @@ namespace GalsaVex
                 // Camera lost connect notification
                 if (app.IsOnline
                     && app.IsNotify
-                    && app.LostCam.Length > 0
                     && viewModel.NotifyLostConnectCamera)
                 {
                     // Only cameras not already in the stored LostCam list raise an alert. The
@@ -271,8 +270,8 @@ namespace GalsaVex
                             }
                         }
 
-                        // First sighting of an online client with lost cameras. Every lost camera
-                        // alerts, and the client is recorded.
+                        // First sighting of an online client. Its lost cameras, if any, all
+                        // alert, and the client is recorded.
                         lastAppStatus.Add(app.client_id, new ClientStatusInfo(app));
                     }
                 }
