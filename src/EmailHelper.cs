@@ -258,7 +258,7 @@ namespace GalsaVex
     {
         public static void Send(EmailSetting emailSetting, string msg)
         {
-            var client = new SmtpClient();
+            using var client = new SmtpClient();
             client.Port = emailSetting.Port;
             client.Host = emailSetting.SMTP;
             // Security index 0 is the "SSL/TLS" combo item; any other index sends without SSL.
@@ -269,7 +269,7 @@ namespace GalsaVex
             client.DeliveryMethod = SmtpDeliveryMethod.Network;
             client.UseDefaultCredentials = false;
             client.Credentials = new NetworkCredential(emailSetting.Account, emailSetting.Password);
-            MailMessage mail = new MailMessage();
+            using MailMessage mail = new MailMessage();
             mail.From = new MailAddress(emailSetting.FromMail);
 
             var toMails = emailSetting.GetToMails();

@@ -97,7 +97,7 @@ namespace GalsaVex
 
         /// <summary>
         /// Blocks any typed character that is not a digit. Pasted text does not pass through this
-        /// event, so int.Parse below can still throw on non-digit text.
+        /// event, so the handlers below still refuse a port that does not parse.
         /// </summary>
         private void PortTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
@@ -107,7 +107,7 @@ namespace GalsaVex
 
         private async void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            if (portTextBox.Text.Trim().Length == 0)
+            if (!int.TryParse(portTextBox.Text.Trim(), out int port))
             {
                 MessageBox.Show("Port invalid");
                 return;
@@ -133,7 +133,7 @@ namespace GalsaVex
             setting.ToMailList = toEmailListTextBox.Text.Trim();
             setting.FromMail = fromEmailTextBox.Text.Trim();
             setting.SMTP = smtpServerCombobox.Text.Trim();
-            setting.Port = int.Parse(portTextBox.Text.Trim());
+            setting.Port = port;
             setting.Security = securityCombobox.SelectedIndex;
             setting.Account = accountTextBox.Text.Trim();
             setting.Password = passwordBox.Password;
@@ -192,7 +192,7 @@ namespace GalsaVex
         /// </summary>
         private void SendTestEmail_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (portTextBox.Text.Trim().Length == 0)
+            if (!int.TryParse(portTextBox.Text.Trim(), out int port))
             {
                 MessageBox.Show("Port invalid");
                 return;
@@ -202,7 +202,7 @@ namespace GalsaVex
             setting.ToMailList = toEmailListTextBox.Text.Trim();
             setting.FromMail = fromEmailTextBox.Text.Trim();
             setting.SMTP = smtpServerCombobox.Text.Trim();
-            setting.Port = int.Parse(portTextBox.Text.Trim());
+            setting.Port = port;
             setting.Security = securityCombobox.SelectedIndex;
             setting.Account = accountTextBox.Text.Trim();
             setting.Password = passwordBox.Password;

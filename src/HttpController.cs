@@ -105,17 +105,23 @@ namespace GalsaVex
                 if (e.Status == WebExceptionStatus.ProtocolError)
                 {
                     // For HTTP error statuses the server's body is read, so callers see its
-                    // message and not only the status text.
-                    using (var data = new StreamReader(e.Response.GetResponseStream(), encoding))
+                    // message and not only the status text. A body that breaks off is left out.
+                    try
                     {
-                        tmpResult = data.ReadToEnd();
+                        using (var data = new StreamReader(e.Response.GetResponseStream(), encoding))
+                        {
+                            tmpResult = data.ReadToEnd();
+                        }
+                    }
+                    catch (IOException)
+                    {
                     }
                 }
                 else
                 {
                     tmpResult = e.Message;
                 }
-                result.Result = RESULT_ENUM.RS_EXCEPTION;
+                result.Result = e.Status == WebExceptionStatus.Timeout ? RESULT_ENUM.RS_TIMEOUT : RESULT_ENUM.RS_EXCEPTION;
                 // Data holds the response or error text followed by the exception message, e.g.
                 // the body plus "The remote server returned an error: (404)".
                 result.Data = tmpResult + " " + e.Message;

@@ -16,7 +16,7 @@ namespace GalsaVex
         /// Apps of type 1 below this version are dropped in LoadApps. Types 5 and 11 are kept
         /// whatever their version.
         /// </summary>
-        private const long MIN_VERSION_SUPPORT = 4090003;
+        private const long MIN_VERSION_SUPPORT = 4000000090003;
         /// <summary>
         /// Reload period in seconds. The timer thread ticks once a second, so 120 ticks give a
         /// reload every two minutes.

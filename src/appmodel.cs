@@ -503,7 +503,7 @@ namespace GalsaVex
                             int s = Int32.Parse(a[1]);
                             int c = Int32.Parse(a[2]);
                             int n = Int32.Parse(a[3]); ;
-                            _version = f * 1000000 + s * 100000 + c * 10000 + n;
+                            _version = f * 1000000000000L + s * 100000000L + c * 10000L + n;
                         }
                     }
                 }

@@ -13,6 +13,7 @@ namespace GalsaVex
     {
         private static List<LocalGroupSetting> _groupSettings = null;
         private static object _lock = new object();
+        private static bool _loadFailed = false;
 
         /// <summary>
         /// Returns null when no entry exists for groupID; matching is exact and case-sensitive.
@@ -60,11 +61,12 @@ namespace GalsaVex
         }
         /// <summary>
         /// Must run under _lock. After it returns _groupSettings is never null, even when the file
-        /// is missing, unreadable or holds JSON null.
+        /// is missing, unreadable or holds JSON null. An unreadable file is read again on the next
+        /// call, so a save does not overwrite the settings that could not be read.
         /// </summary>
         static void LoadGroupSettings()
         {
-            if (_groupSettings != null) return;
+            if (_groupSettings != null && !_loadFailed) return;
             try
             {
                 var jsonFile = GetLocalGroupSettingFile();
@@ -72,11 +74,13 @@ namespace GalsaVex
                 {
                     _groupSettings = JsonConvert.DeserializeObject<List<LocalGroupSetting>>(File.ReadAllText(jsonFile));
                 }
+                _loadFailed = false;
 
 
             }
             catch (Exception)
             {
+                _loadFailed = true;
             }
             finally
             {

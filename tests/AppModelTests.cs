@@ -14,7 +14,8 @@ namespace GalsaVex.Tests
         [Fact]
         public void VersionIsComparedAsANumber()
         {
-            Assert.Equal(4090003, new AppModel() { current_version = "4.0.9.3" }.Version);
+            Assert.Equal(4000000090003, new AppModel() { current_version = "4.0.9.3" }.Version);
+            Assert.True(new AppModel() { current_version = "4.1.0.0" }.Version > new AppModel() { current_version = "4.0.10.0" }.Version);
             Assert.Equal(0, new AppModel() { current_version = "4.0.9" }.Version);
             Assert.Equal(0, new AppModel().Version);
         }

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Xunit;
 
 namespace GalsaVex.Tests
@@ -31,6 +32,24 @@ namespace GalsaVex.Tests
             var other = new GroupModel() { id = id };
             Assert.True(other.GroupSetting.SendOnlineNotifi);
             Assert.Equal("https://hook.test/1", other.GroupSetting.Discord);
+        }
+
+        [Fact]
+        public void SettingsUnreadableAtFirstLoadAreNotOverwritten()
+        {
+            string kept = Guid.NewGuid().ToString();
+            new GroupModel() { id = kept }.UpdateSetting(JsonConvert.SerializeObject(new GroupSettingModel() { Discord = "https://hook.test/3" }));
+
+            // Starts the process-wide store over, as at a new start, while the file is locked.
+            typeof(LocalSetting).GetField("_groupSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            using (File.Open(LocalFile("group_setting.json"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Assert.Equal("", new GroupModel() { id = kept }.GroupSetting.Discord);
+            }
+
+            new GroupModel() { id = Guid.NewGuid().ToString() }.UpdateSetting(JsonConvert.SerializeObject(new GroupSettingModel()));
+            Assert.Equal("https://hook.test/3", new GroupModel() { id = kept }.GroupSetting.Discord);
+            Assert.Contains(kept, File.ReadAllText(LocalFile("group_setting.json")));
         }
 
         [Fact]

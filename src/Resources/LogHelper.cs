@@ -72,7 +72,7 @@ namespace GalsaVex.Resources
             // Only the innermost exception's message and stack trace are written.
             if (ex.InnerException != null)
             {
-                Error(ex.InnerException);
+                Error(ex.InnerException, prefix);
                 return;
             }
 
