@@ -51,6 +51,8 @@ namespace GalsaVex
                     request.Headers.Add("Authorization", "Bearer " + authHeader);
                 }
 
+                request.Timeout = requestTimeout;
+
                 // A bodiless POST still sets ContentLength to 0 so the request carries a length
                 // header.
                 if (method == "POST")
@@ -87,7 +89,6 @@ namespace GalsaVex
                     }
                 }
 
-                request.Timeout = requestTimeout;
                 request.CachePolicy = new RequestCachePolicy(RequestCacheLevel.BypassCache);
 
                 using (WebResponse response = request.GetResponse())
