@@ -34,15 +34,15 @@ namespace GalsaVex
                 // The value sent is the inverse of the current state: a notifying installation
                 // sends "1" to become muted.
                 var data = new { client_id = appModel.client_id, unnotify = appModel.IsNotify ? "1" : "0" };
-                var reslut = HttpController.SendPostRequest("/app/update?skey=YOUR_SKEY", data, null, 5000);
+                var result = HttpController.SendPostRequest("/app/update?skey=YOUR_SKEY", data, null, 5000);
 
-                if (reslut.Result == RESULT_ENUM.RS_OK)
+                if (result.Result == RESULT_ENUM.RS_OK)
                 {
                     appModel.unnotify = appModel.IsNotify ? "1" : "0";
                 }
                 else
                 {
-                    MessageBox.Show(reslut.Data.ToString());
+                    MessageBox.Show(result.Data.ToString());
 
                 }
             }

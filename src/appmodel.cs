@@ -502,7 +502,7 @@ namespace GalsaVex
                             int f = Int32.Parse(a[0]);
                             int s = Int32.Parse(a[1]);
                             int c = Int32.Parse(a[2]);
-                            int n = Int32.Parse(a[3]); ;
+                            int n = Int32.Parse(a[3]);
                             _version = f * 1000000000000L + s * 100000000L + c * 10000L + n;
                         }
                     }
